@@ -417,7 +417,7 @@ namespace BELDETOR.Biometria.Inscripcion
                         // again before capture is restarted.
                         this.deactivate();
                         //Para evitar el error de COM+, se reconstruye la clase del biometricClient cuando ocurre una excepción al hacer captura de la huella
-                        CreateBiometricClient();
+                        this.biometricClient = CreateBiometricClient();
                         //Volvemos a inicializar el lector de huella dactilar
                         InitializeFingerPrint();
                         return;
