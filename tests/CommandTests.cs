@@ -13,12 +13,12 @@ namespace BELDETOR.Tests
     /// </summary>
     public class CommandTests
     {
-        private static void Fill(string tabla)
+        private static void Fill(string tabla, string curp)
         {
             using (NpgsqlConnection conexion = new NpgsqlConnection(Settings.Default.ConexionBD))
             using (NpgsqlCommand comando = new NpgsqlCommand("TRUNCATE " + tabla + "; INSERT INTO " + tabla + " VALUES (@p0, @p1, @p2, @p3), (@p4, @p5, @p6, @p7)", conexion))
             {
-                object[] valores = { "CURP1", 1, 3, new byte[] { 1, 2, 3 }, "CURP2", 2, 7, new byte[0] };
+                object[] valores = { curp + "1", 1, 3, new byte[] { 1, 2, 3 }, curp + "2", 2, 7, new byte[0] };
                 for (int i = 0; i < valores.Length; i++) comando.Parameters.AddWithValue("p" + i, valores[i]);
                 conexion.Open();
                 comando.ExecuteNonQuery();
@@ -28,17 +28,16 @@ namespace BELDETOR.Tests
         [Fact]
         public void EachCommandReturnsTheRowsOfItsTable()
         {
-            Fill("hd_huella_digital");
-            Fill("personal_huella_digital");
-            string[] esperadas = { "CURP1|1|3|01-02-03", "CURP2|2|7|" };
+            Fill("hd_huella_digital", "BEBE");
+            Fill("personal_huella_digital", "PERSONAL");
 
             HDBuscaHuellaCmd cmd = new HDBuscaHuellaCmd();
             Assert.Empty(cmd.Execute());
-            Assert.Equal(esperadas, cmd.GetResultHuella().Select(h => h.sCURP + "|" + h.iMano + "|" + h.iDedo + "|" + BitConverter.ToString(h.bHuella)).OrderBy(h => h));
+            Assert.Equal(new[] { "BEBE1|1|3|01-02-03", "BEBE2|2|7|" }, cmd.GetResultHuella().Select(h => h.sCURP + "|" + h.iMano + "|" + h.iDedo + "|" + BitConverter.ToString(h.bHuella)).OrderBy(h => h));
 
             PersonalObtenerHuellasCmd personalCmd = new PersonalObtenerHuellasCmd();
             Assert.Empty(personalCmd.Execute());
-            Assert.Equal(esperadas, personalCmd.GetResultHuella().Select(h => h.sCurp + "|" + h.icveMano + "|" + h.icveDedo + "|" + BitConverter.ToString(h.bHuella)).OrderBy(h => h));
+            Assert.Equal(new[] { "PERSONAL1|1|3|01-02-03", "PERSONAL2|2|7|" }, personalCmd.GetResultHuella().Select(h => h.sCurp + "|" + h.icveMano + "|" + h.icveDedo + "|" + BitConverter.ToString(h.bHuella)).OrderBy(h => h));
         }
 
         [Fact]
