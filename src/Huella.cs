@@ -169,7 +169,7 @@ namespace BELDETOR.Biometria.Inscripcion
                         item = biometricClient.DeviceManager.Devices[fScannerId];
                     }
                 }
-                else
+                else if (biometricClient.DeviceManager.Devices.Count > 0)
                 {
                     //Seleccionar el 1er lector que se encuentra
                     item = biometricClient.DeviceManager.Devices[0];
@@ -384,17 +384,17 @@ namespace BELDETOR.Biometria.Inscripcion
         }
         private void OnExtractionCompleted(IAsyncResult r)
         {
-            formaInvocacion.Enabled = false;
-            Cursor.Current = Cursors.WaitCursor;
             // SDK callbacks arrive off the UI thread, so the method re-posts itself with the same
-            // result and does the work on the second pass. The host form is disabled on both
-            // passes and re-enabled in the finally.
+            // result and does the work on the second pass. The host form is disabled on that
+            // pass and re-enabled in the finally.
             if (this.InvokeRequired)
             {
                 this.BeginInvoke(new AsyncCallback(OnExtractionCompleted), r);
             }
             else
             {
+                formaInvocacion.Enabled = false;
+                Cursor.Current = Cursors.WaitCursor;
                 NBiometricTask task = this.biometricClient.EndPerformTask(r);
                 NBiometricStatus status = task.Status;
                 try
@@ -472,8 +472,6 @@ namespace BELDETOR.Biometria.Inscripcion
         }
         private void OnEnrollCompleted(IAsyncResult r)
         {
-            formaInvocacion.Enabled = false;
-            Cursor.Current = Cursors.WaitCursor;
             // This is the same re-post as in OnExtractionCompleted. EndPerformTask runs only on
             // the UI-thread pass.
             if (this.InvokeRequired)
@@ -482,6 +480,8 @@ namespace BELDETOR.Biometria.Inscripcion
             }
             else
             {
+                formaInvocacion.Enabled = false;
+                Cursor.Current = Cursors.WaitCursor;
                 try
                 {
                     NBiometricTask task = this.biometricClient.EndPerformTask(r);
@@ -553,14 +553,14 @@ namespace BELDETOR.Biometria.Inscripcion
         }
         private void OnIdentifyDone(IAsyncResult r)
         {
-            formaInvocacion.Enabled = false;
-            Cursor.Current = Cursors.WaitCursor;
             if (this.InvokeRequired)
             {
                 this.BeginInvoke(new AsyncCallback(OnIdentifyDone), r);
             }
             else
             {
+                formaInvocacion.Enabled = false;
+                Cursor.Current = Cursors.WaitCursor;
                 try
                 {
                     //De cargan de nuevo las huellas, con nuevos datos para comparacion
@@ -607,8 +607,9 @@ namespace BELDETOR.Biometria.Inscripcion
                     this.formaInvocacion.Enabled = true;
                     // Capture restarts after every identify outcome, including cancel and
                     // exceptions. Identification therefore keeps scanning until a capture is
-                    // cancelled or the control is deactivated.
-                    InitializeFingerPrint();
+                    // cancelled or the control is deactivated. A failed restart has already written
+                    // its status text, so its FatalException goes no further.
+                    try { InitializeFingerPrint(); } catch (FatalException) { }
                     Cursor.Current = Cursors.Default;
                 }
             }
