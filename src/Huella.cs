@@ -109,7 +109,7 @@ namespace BELDETOR.Biometria.Inscripcion
             // throws later if it is still missing.
             if (this.biometricClient.FingerScanner == null)
             {
-                String errorDescription = String.Format("Error Inicializando el Lector Biométrico");
+                String errorDescription = "Error Inicializando el Lector Biométrico";
                 this.txtResultado.Text = GetStatusString(Utils.ErrorHuella.Error_Dispositivo, 0, "", errorDescription, 0, 0);
                 lectorConectado = false;
             }
@@ -255,18 +255,15 @@ namespace BELDETOR.Biometria.Inscripcion
         }
         private string GetStatusString(Utils.ErrorHuella errorCode, int score, string id)
         {
-            string status = GetStatusString(errorCode, score, id, "", 0, 0);
-            return status;
+            return GetStatusString(errorCode, score, id, "", 0, 0);
         }
         private string GetStatusString(Utils.ErrorHuella errorCode, int score, string id, String defaultDescription, int iMano, int iDedo)
         {
-            String status = "";
             // Fields are code, description, score, id, hand and finger, joined by '@' with no
             // escaping, so an '@' inside the description or id adds a field. A code whose value is
             // 1 with score 120 and id "X|2|7" gives "1@<description>@120@X|2|7@0@0". Every call in
             // this class passes 0 for hand and finger.
-            status = ((int)(errorCode)).ToString() + "@" + Utils.GetErrorDescription(errorCode, defaultDescription) + "@" + score.ToString() + "@" + id + "@" + iMano.ToString() + "@" + iDedo.ToString();
-            return status;
+            return ((int)errorCode).ToString() + "@" + Utils.GetErrorDescription(errorCode, defaultDescription) + "@" + score.ToString() + "@" + id + "@" + iMano.ToString() + "@" + iDedo.ToString();
         }
         private void RefreshDB()
         {
@@ -276,15 +273,14 @@ namespace BELDETOR.Biometria.Inscripcion
             {
                 // Clearing first makes a reload replace the gallery rather than add to it.
                 this.biometricClient.Clear();
-                ExceptionList exceptionList = new ExceptionList();
+                ExceptionList exceptionList;
                 // Bebe and Persona load from the print search command. Every other subject type
                 // loads staff prints.
                 if (biometricSubjectType == BiometricSubjectType.Bebe || biometricSubjectType == BiometricSubjectType.Persona)//Menores
                 {
-                    List<HDDigitalHuellaDto> lstHuellas = new List<HDDigitalHuellaDto>();
-                    BELDETOR.Command.Huella_Digital.HDBuscaHuellaCmd cmd = new HDBuscaHuellaCmd();
+                    HDBuscaHuellaCmd cmd = new HDBuscaHuellaCmd();
                     exceptionList = cmd.Execute();
-                    lstHuellas = cmd.GetResultHuella();
+                    List<HDDigitalHuellaDto> lstHuellas = cmd.GetResultHuella();
                     // Templates are enrolled into the one client from several threads.
                     // huellasErroneas is shared, hence the lock. A person with several failing
                     // prints is added once per print, which is why the constructor applies
@@ -305,7 +301,7 @@ namespace BELDETOR.Biometria.Inscripcion
                                 // as the match, so hand and finger reach the status text only
                                 // inside it.
                                 subject.Id = dto.sCURP + "|" + dto.iMano.ToString() + "|" + dto.iDedo.ToString();
-                                NBiometricStatus status = biometricClient.Enroll(subject);
+                                biometricClient.Enroll(subject);
                             }
                             catch (Exception)
                             {
@@ -319,10 +315,9 @@ namespace BELDETOR.Biometria.Inscripcion
                 }
                 else
                 {
-                    List<PersonalHuellaDigitalExtendedDto> lstPersonalHuellas = new List<PersonalHuellaDigitalExtendedDto>();
                     PersonalObtenerHuellasCmd personalCmd = new PersonalObtenerHuellasCmd();
                     exceptionList = personalCmd.Execute();
-                    lstPersonalHuellas = personalCmd.GetResultHuella();
+                    List<PersonalHuellaDigitalExtendedDto> lstPersonalHuellas = personalCmd.GetResultHuella();
                     Parallel.ForEach(lstPersonalHuellas, dto =>
                     {
                         if (dto.bHuella.Length > 0)
@@ -334,7 +329,7 @@ namespace BELDETOR.Biometria.Inscripcion
                                 // This uses the same Id layout as the other branch:
                                 // sCurp|icveMano|icveDedo.
                                 subject.Id = dto.sCurp + "|" + dto.icveMano.ToString() + "|" + dto.icveDedo.ToString();
-                                NBiometricStatus status = biometricClient.Enroll(subject);
+                                biometricClient.Enroll(subject);
                             }
                             catch (Exception)
                             {
@@ -359,7 +354,7 @@ namespace BELDETOR.Biometria.Inscripcion
             try
             {
                 NBiometricStatus status = this.biometricClient.CreateTemplate(subject);
-                if (status == NBiometricStatus.Ok) valida = true; else valida = false;
+                valida = status == NBiometricStatus.Ok;
             }
             catch (Exception ex)
             {
