@@ -729,7 +729,6 @@ namespace BELDETOR.Biometria.Inscripcion
                 default: break;
             }
 
-            System.Media.SoundPlayer oSP = new System.Media.SoundPlayer();
             switch (evento)
             {
                 case "OnExtractionCompleted":
