@@ -838,9 +838,9 @@ namespace BELDETOR.Biometria.Inscripcion
                 //se recupera el bitmap de la huella
                 if (picResultado.Finger.Image != null)
                 {
-                    NFinger negociosTemp = new NFinger() { Image = picResultado.Finger.Image };
+                    NFinger fingerTemp = new NFinger() { Image = picResultado.Finger.Image };
                     subject = new NSubject();
-                    subject.Fingers.Add(negociosTemp);
+                    subject.Fingers.Add(fingerTemp);
 
                     try
                     {
